@@ -305,7 +305,7 @@ public class HQ_LineNotify1 : System.Web.UI.Page
 
             if ((Sel.Length > 0) && (State.Length == 0))
             {
-                if (myPGfunc.CheckUserMenu(Session["LoginUserId"].ToString(), Request.QueryString["Sel"]) == 0)
+                if (myPGfunc.CheckUserMenu(COMID, Request.QueryString["Sel"]) == 0)
                 {
                     Response.Redirect("MainPage.aspx?Sel=HQ_LineNotify1");
                 }
@@ -428,19 +428,20 @@ public class HQ_LineNotify1 : System.Web.UI.Page
                     }
 
                     String callbackurl = System.Web.Configuration.WebConfigurationManager.AppSettings["CallbackURL"];
+                    String aeskey = System.Web.Configuration.WebConfigurationManager.AppSettings["AesKey"];
                     String tostr = "{";
                     tostr = tostr + "\"" + "id" + "\"" + ":" + "\"" + SYS_userdat.USER_ID + "\"" + ",";
                     tostr = tostr + "\"" + "client_id" + "\"" + ":" + "\"" + cbClient_ID.SelectedItem.Value + "\"" + ",";
                     tostr = tostr + "\"" + "type" + "\"" + ":" + "\"" + "A" + "\"" + "}";
                     //加密
                     String encryptstr = String.Empty;
-                    encryptstr = myPGfunc.aesEncryptBase64(tostr, "YOUR_AES_KEY_16B");
+                    encryptstr = myPGfunc.aesEncryptBase64(tostr, aeskey);
                     ASPxTextBox1.Text = encryptstr;
                     encryptstr = encryptstr.Replace("+", "@");
                     //解密
                     ASPxTextBox2.Text = encryptstr;
                     ASPxTextBox3.Text = ASPxTextBox2.Text.Replace("@", "+");
-                    ASPxTextBox4.Text = myPGfunc.aesDecryptBase64(ASPxTextBox3.Text, "YOUR_AES_KEY_16B");
+                    ASPxTextBox4.Text = myPGfunc.aesDecryptBase64(ASPxTextBox3.Text, aeskey);
                     //中繼
                     string UrlLineLogin = "https://notify-bot.line.me/oauth/authorize?";
                     UrlLineLogin += "response_type=code";

@@ -21,7 +21,10 @@ public class PageTests
 
     private HttpResponseMessage Open(String user, String query = "?Sel=HQ_LineNotify1")
     {
-        client.GetAsync(Site + "stubs/SignIn.aspx?id=" + user).Result.Dispose();
+        if (user != null)
+        {
+            client.GetAsync(Site + "stubs/SignIn.aspx?id=" + user).Result.Dispose();
+        }
         return client.GetAsync(Page + query).Result;
     }
 
@@ -56,10 +59,12 @@ public class PageTests
         Assert.Contains("name=\"btnAuthorize\" value=\"Authorize\"", page);
     }
 
-    [Fact]
-    public void OpenWithoutMenuRight_RedirectsToMainPage()
+    [Theory]
+    [InlineData("t_nomenu")]
+    [InlineData(null)] // 未登入
+    public void OpenWithoutMenuRight_RedirectsToMainPage(String user)
     {
-        HttpResponseMessage response = Open("t_nomenu");
+        HttpResponseMessage response = Open(user);
         Assert.Equal(HttpStatusCode.Found, response.StatusCode);
         Assert.EndsWith("MainPage.aspx?Sel=HQ_LineNotify1", response.Headers.Location.OriginalString);
     }
