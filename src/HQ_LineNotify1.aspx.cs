@@ -23,9 +23,9 @@ using Newtonsoft.Json.Linq;
 
 public class HQ_LineNotify1 : System.Web.UI.Page
 {
-    private String COSNT_L1 = "1";
-    private String COSNT_L2 = "2";
-    private String COSNT_L3 = "3";
+    private String CONST_L1 = "1";
+    private String CONST_L2 = "2";
+    private String CONST_L3 = "3";
 
     private const int CONST_SUCCEED = 0;//執行成功常數
     private const int CONST_FAILURE = 1;//執行失敗常數
@@ -193,16 +193,16 @@ public class HQ_LineNotify1 : System.Web.UI.Page
                 for (int i = 0; i < cnt; i++)
                 {
                     String subItemName = jsonItemName[i];
-                    String SubItemVlaue = jsonItemValue[i];
+                    String SubItemValue = jsonItemValue[i];
                     //狀態
                     if (subItemName.Equals("status"))
                     {
-                        resCode = SubItemVlaue;
+                        resCode = SubItemValue;
                     }
                     //訊息
                     if (subItemName.Equals("message"))
                     {
-                        resMessage = SubItemVlaue;
+                        resMessage = SubItemValue;
                     }
                 }
             }
@@ -259,16 +259,16 @@ public class HQ_LineNotify1 : System.Web.UI.Page
                 for (int i = 0; i < cnt; i++)
                 {
                     String subItemName = jsonItemName[i];
-                    String SubItemVlaue = jsonItemValue[i];
+                    String SubItemValue = jsonItemValue[i];
                     //狀態
                     if (subItemName.Equals("status"))
                     {
-                        resCode = SubItemVlaue;
+                        resCode = SubItemValue;
                     }
                     //訊息
                     if (subItemName.Equals("message"))
                     {
-                        resMessage = SubItemVlaue;
+                        resMessage = SubItemValue;
                     }
                 }
             }
@@ -345,7 +345,7 @@ public class HQ_LineNotify1 : System.Web.UI.Page
                 SYS_userdat.USER_NAME = "";
                 SYS_userdat.USER_DEPT = "";
                 SYS_userdat.USER_MEMO = "";
-                SYS_userdat.USER_PREM = Convert.ToInt16(COSNT_L1);
+                SYS_userdat.USER_PREM = Convert.ToInt16(CONST_L1);
                 SYS_userdat.CREATE_ID = "";
                 SYS_userdat.CREATE_DT = System.DateTime.Now; ;
                 SYS_userdat.NO_STORE = "";
