@@ -172,9 +172,7 @@ public class HQ_LineNotify1 : System.Web.UI.Page
         //Api 接收參數
         String[] paramName = { "message" };
         String[] paramVal = { sendmessage };
-        String Authorization = String.Empty;
-
-        Authorization = String.Format("Bearer {0}", access_token);
+        String Authorization = String.Format("Bearer {0}", access_token);
 
         if (HttpPost("https://notify-api.line.me/api/notify",
             paramName,
@@ -238,9 +236,7 @@ public class HQ_LineNotify1 : System.Web.UI.Page
         //Api 接收參數
         String[] paramName = { "message", "imageThumbnail", "imageFullsize" };
         String[] paramVal = { sendmessage, imageFullsize, imageFullsize };
-        String Authorization = String.Empty;
-
-        Authorization = String.Format("Bearer {0}", access_token);
+        String Authorization = String.Format("Bearer {0}", access_token);
 
         if (HttpPost("https://notify-api.line.me/api/notify",
             paramName,
@@ -347,7 +343,7 @@ public class HQ_LineNotify1 : System.Web.UI.Page
                 SYS_userdat.USER_MEMO = "";
                 SYS_userdat.USER_PREM = Convert.ToInt16(CONST_L1);
                 SYS_userdat.CREATE_ID = "";
-                SYS_userdat.CREATE_DT = System.DateTime.Now; ;
+                SYS_userdat.CREATE_DT = System.DateTime.Now;
                 SYS_userdat.NO_STORE = "";
                 SYS_userdat.CANCEL = "";
                 SYS_userdat.TEL1 = "";
@@ -385,7 +381,7 @@ public class HQ_LineNotify1 : System.Web.UI.Page
                 {
                     //使用者訊息處理
                     Boolean isClientID = false;
-                    String[] cSplitCode = SYS_userdat.Client_ID.ToString().Split(',');
+                    String[] cSplitCode = SYS_userdat.Client_ID.Split(',');
                     foreach (String val in cSplitCode)
                     {
                         if (val.Equals(cbClient_ID.SelectedItem.Value))
@@ -434,8 +430,7 @@ public class HQ_LineNotify1 : System.Web.UI.Page
                     tostr = tostr + "\"" + "client_id" + "\"" + ":" + "\"" + cbClient_ID.SelectedItem.Value + "\"" + ",";
                     tostr = tostr + "\"" + "type" + "\"" + ":" + "\"" + "A" + "\"" + "}";
                     //加密
-                    String encryptstr = String.Empty;
-                    encryptstr = myPGfunc.aesEncryptBase64(tostr, aeskey);
+                    String encryptstr = myPGfunc.aesEncryptBase64(tostr, aeskey);
                     ASPxTextBox1.Text = encryptstr;
                     encryptstr = encryptstr.Replace("+", "@");
                     //解密
